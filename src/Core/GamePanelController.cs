@@ -69,7 +69,7 @@ namespace StorageVision.Core
 
                 // With the HUD off the game panel is always hidden, whatever mode is selected.
                 var mode = ModConfig.HudEnabled.Value ? ModConfig.OriginalPanel.Value : OriginalPanelMode.Hide;
-                if (mode == OriginalPanelMode.Normal)
+                if (mode == OriginalPanelMode.MoveToCenter)
                 {
                     SetAlpha(_origAlpha);
                     ApplyCenterLayout();
