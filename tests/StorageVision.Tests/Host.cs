@@ -18,9 +18,12 @@ namespace StorageVision.Tests
     {
         private readonly TextWriter _console = Console.Out;
 
+        private readonly bool _ownsFolder;
+
         public Host(string configFolder = null)
         {
             EngineHost.Clear();
+            _ownsFolder = configFolder == null;
             ConfigFolder = configFolder ?? Directory.CreateTempSubdirectory("storagevision-test").FullName;
             Paths.ConfigPath = ConfigFolder;
             Console.SetOut(Log);
@@ -58,6 +61,7 @@ namespace StorageVision.Tests
             EngineHost.Clear();
             new Harmony(Plugin.PluginGuid).UnpatchAll(Plugin.PluginGuid);
             Console.SetOut(_console);
+            if (_ownsFolder) Directory.Delete(ConfigFolder, true);
         }
     }
 }
