@@ -229,6 +229,8 @@ namespace StorageVision.Handlers
                 }
                 if (_distinct.Count > shown)
                     _sb.Append("<color=").Append(Muted).Append(">+").Append(_distinct.Count - shown).Append(" more products</color>\n");
+                // The list's last newline goes before the closing tag, which would otherwise sit alone on an empty bottom line.
+                _sb.Length--;
                 _sb.Append("</size>");
             }
 
