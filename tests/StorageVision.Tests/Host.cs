@@ -39,8 +39,10 @@ namespace StorageVision.Tests
 
         public GameObject Hud => GameObject.Find("StorageVision_CenterHud");
 
+        public TMP_Text HudText => Hud != null ? Hud.transform.Find("Text").GetComponent<TMP_Text>() : null;
+
         // The info box's text, or null while it is hidden.
-        public string Text => Hud != null ? Hud.transform.Find("Text").GetComponent<TMP_Text>().text : null;
+        public string Text => HudText?.text;
 
         public string Outlined => string.Join(",", StoreLevel.Outlined().Select(o => o.name));
 
