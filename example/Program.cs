@@ -42,7 +42,8 @@ level.LookAt(level.StorageSlot(0, 0).position);
 level.ShowProductPanel(0);
 EngineHost.Step(2);
 var panel = (RectTransform)level.ProductShow.transform.Find("Container");
-Show($"Product panel moved to the centre: anchors {panel.anchorMin}, position {panel.anchoredPosition}");
+Show($"Product panel moved to the centre: anchors {panel.anchorMin}, top at {panel.anchoredPosition.y}; " +
+     $"info box top at {((RectTransform)GameObject.Find("StorageVision_CenterHud").transform).anchoredPosition.y}");
 level.HideProductPanel();
 
 EngineHost.PressKey(KeyCode.F5);
