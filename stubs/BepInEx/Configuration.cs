@@ -238,7 +238,7 @@ namespace BepInEx.Configuration
                 case bool b: return b ? "true" : "false";
                 case float f: return f.ToString("R", CultureInfo.InvariantCulture);
                 case int i: return i.ToString(CultureInfo.InvariantCulture);
-                case Color c: return ColorUtilityText(c);
+                case Color c: return ColorUtility.ToHtmlStringRGBA(c);
                 default: return value?.ToString() ?? "";
             }
         }
@@ -259,8 +259,5 @@ namespace BepInEx.Configuration
             }
             throw new ArgumentException($"Can't store {type.Name} in the config file");
         }
-
-        private static string ColorUtilityText(Color c) =>
-            string.Concat(new[] { c.r, c.g, c.b, c.a }.Select(v => Mathf.RoundToInt(Mathf.Clamp(v, 0f, 1f) * 255f).ToString("X2")));
     }
 }

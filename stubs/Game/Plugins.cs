@@ -16,7 +16,7 @@ namespace StarterAssets
 namespace HighlightPlus
 {
     public enum Visibility { Normal, AlwaysOnTop, OnlyWhenOccluded }
-    public enum QualityLevel { Fastest, High, Highest }
+    public enum QualityLevel { Fastest, High }
 
     public class HighlightEffect : MonoBehaviour
     {
@@ -65,7 +65,6 @@ namespace Rewired
 
     public class ControllerMap
     {
-        public string name;
         public bool enabled = true;
     }
 }

@@ -29,7 +29,6 @@ public sealed class StoreLevel
 
     public GameObject Player { get; private set; }
     public Camera Camera { get; private set; }
-    public Transform Canvas { get; private set; }
     public GameObject ProductShow { get; private set; }
     public ProductListing Listing { get; private set; }
     public LocalizationManager Localization { get; private set; }
@@ -38,7 +37,6 @@ public sealed class StoreLevel
     public OrderPackaging Packaging { get; private set; }
     public Transform[] StorageShelves { get; private set; }
     public Transform ShopShelf { get; private set; }
-    public GameObject Wall { get; private set; }
 
     public static StoreLevel Load()
     {
@@ -89,9 +87,10 @@ public sealed class StoreLevel
         ReInput.isReady = true;
         List<ControllerMap> maps = ReInput.players.GetPlayer(0).controllers.maps.all;
         maps.Clear();
-        maps.Add(new ControllerMap { name = "Default" });
-        maps.Add(new ControllerMap { name = "Menu", enabled = false });
-        maps.Add(new ControllerMap { name = "Building" });
+        // The second map is already off, as a game menu leaves it.
+        maps.Add(new ControllerMap());
+        maps.Add(new ControllerMap { enabled = false });
+        maps.Add(new ControllerMap());
         Cursor.lockState = CursorLockMode.Locked;
         Cursor.visible = false;
     }
@@ -115,8 +114,7 @@ public sealed class StoreLevel
             Child(Packaging.itemSpawnPivotsParentOBJ.transform, "ItemSpawnPivot " + t, new Vector3(5f, 1f, z + 0.4f));
             Box(Child(Packaging.tablesCanvasesParentOBJ.transform, "TableCanvas " + t, new Vector3(5.45f, 1.5f, z)), new Vector3(0.05f, 0.5f, 0.8f), true);
         }
-        Wall = Child(furniture.transform, "Wall", new Vector3(3.4f, 1.25f, TableZ(0)));
-        Box(Wall, new Vector3(0.1f, 2.5f, 1.8f), false);
+        Box(Child(furniture.transform, "Wall", new Vector3(3.4f, 1.25f, TableZ(0))), new Vector3(0.1f, 2.5f, 1.8f), false);
     }
 
     private void BuildPlayer()
@@ -134,10 +132,9 @@ public sealed class StoreLevel
     {
         var canvas = new GameObject("GameCanvas", typeof(RectTransform)) { layer = 5 };
         canvas.AddComponent<GameCanvas>();
-        Canvas = canvas.transform;
-        ((RectTransform)Canvas).sizeDelta = new Vector2(1920f, 1080f);
+        ((RectTransform)canvas.transform).sizeDelta = new Vector2(1920f, 1080f);
 
-        ProductShow = Ui(Canvas, "ProductShow", Vector2.zero, Vector2.one, Vector2.zero, Vector2.zero, Vector2.zero);
+        ProductShow = Ui(canvas.transform, "ProductShow", Vector2.zero, Vector2.one, Vector2.zero, Vector2.zero, Vector2.zero);
         ProductShow.SetActive(false);
         Transform container = Ui(ProductShow.transform, "Container", Vector2.one, Vector2.one, Vector2.one, new Vector2(-30f, -30f), new Vector2(420f, 140f)).transform;
         var topLeft = new Vector2(0f, 1f);
@@ -157,7 +154,6 @@ public sealed class StoreLevel
     public Transform StorageSlot(int shelf, int slot) => StorageShelves[shelf].Find("BoxContainer").GetChild(slot);
     public Transform ShopSlot(int slot) => ShopShelf.Find("ProductContainer").GetChild(slot);
     public Transform TablePart(GameObject parent, int table) => parent.transform.GetChild(table);
-    public Transform TableTop(int table) => GameObject.Find("PackingTable " + table).transform;
 
     // Puts the player's eye at eye, looking at target.
     public void LookAt(Vector3 eye, Vector3 target)

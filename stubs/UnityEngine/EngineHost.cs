@@ -15,7 +15,7 @@ namespace UnityEngine
 
     public static class Screen
     {
-        public static int height { get; set; } = 1080;
+        public static int height => 1080;
     }
 
     public static class Cursor
@@ -27,9 +27,8 @@ namespace UnityEngine
     public static class Input
     {
         internal static readonly HashSet<KeyCode> Down = new HashSet<KeyCode>();
-        internal static readonly HashSet<KeyCode> Held = new HashSet<KeyCode>();
         public static bool GetKeyDown(KeyCode key) => Down.Contains(key);
-        public static bool GetKey(KeyCode key) => Down.Contains(key) || Held.Contains(key);
+        public static bool GetKey(KeyCode key) => Down.Contains(key);
     }
 
     public static class EngineHost
@@ -37,7 +36,7 @@ namespace UnityEngine
         internal static readonly List<GameObject> Objects = new List<GameObject>();
         private static readonly Dictionary<(Type, string), MethodInfo> Methods = new Dictionary<(Type, string), MethodInfo>();
 
-        public static float FrameTime { get; set; } = 1f / 30f;
+        private const float FrameTime = 1f / 30f;
 
         // One frame: Update, LateUpdate, the layout pass, OnGUI; then the clock moves on.
         public static void Step(int frames = 1)
@@ -58,22 +57,14 @@ namespace UnityEngine
         // The key goes down in the next frame and is up again after it.
         public static void PressKey(KeyCode key) => Input.Down.Add(key);
 
-        public static void HoldKey(KeyCode key, bool held)
-        {
-            if (held) Input.Held.Add(key); else Input.Held.Remove(key);
-        }
-
-        // Destroys every object and puts the clock, keys, cursor and screen back.
+        // Destroys every object and puts the clock, keys and cursor back.
         public static void Clear()
         {
             foreach (GameObject o in Objects.ToArray()) Object.Destroy(o);
-            Objects.Clear();
             Time.unscaledTime = 0f;
             Input.Down.Clear();
-            Input.Held.Clear();
             Cursor.lockState = CursorLockMode.None;
             Cursor.visible = true;
-            Screen.height = 1080;
             GUI.Reset();
         }
 

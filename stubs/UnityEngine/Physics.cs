@@ -13,14 +13,13 @@ namespace UnityEngine
     public class Collider : Component
     {
         public bool isTrigger { get; set; }
-        internal virtual Bounds WorldBounds => new Bounds(transform.position, Vector3.zero);
     }
 
     public sealed class BoxCollider : Collider
     {
         public Vector3 center { get; set; }
         public Vector3 size { get; set; } = Vector3.one;
-        internal override Bounds WorldBounds => new Bounds(transform.TransformPoint(center), Vector3.Scale(size, transform.lossyScale));
+        internal Bounds WorldBounds => new Bounds(transform.TransformPoint(center), Vector3.Scale(size, transform.lossyScale));
     }
 
     public struct LayerMask

@@ -71,7 +71,7 @@ namespace TMPro
 {
     public enum TextAlignmentOptions { Left, Center }
     public enum TextWrappingModes { NoWrap, Normal }
-    public enum TextOverflowModes { Overflow, Ellipsis }
+    public enum TextOverflowModes { Overflow }
 
     public sealed class TMP_FontAsset : Object { }
 

@@ -106,7 +106,8 @@ namespace UnityEngine
     public static class ColorUtility
     {
         public static string ToHtmlStringRGB(Color c) => Byte(c.r) + Byte(c.g) + Byte(c.b);
-        internal static string Byte(float v) => Mathf.RoundToInt(Mathf.Clamp(v, 0f, 1f) * 255f).ToString("X2");
+        public static string ToHtmlStringRGBA(Color c) => ToHtmlStringRGB(c) + Byte(c.a);
+        private static string Byte(float v) => Mathf.RoundToInt(Mathf.Clamp(v, 0f, 1f) * 255f).ToString("X2");
     }
 
     public static class Mathf
@@ -134,8 +135,8 @@ namespace UnityEngine
         public int bottom { get; set; }
     }
 
-    public enum TextAnchor { UpperLeft, UpperCenter }
+    public enum TextAnchor { UpperCenter }
     public enum FontStyle { Normal, Bold }
-    public enum CursorLockMode { None, Locked, Confined }
+    public enum CursorLockMode { None, Locked }
     public enum KeyCode { None = 0, Escape = 27, F5 = 286 }
 }
