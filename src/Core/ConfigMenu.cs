@@ -363,13 +363,14 @@ namespace StorageVision.Core
                 }
 
                 float value = GUILayout.HorizontalSlider(current, min, max, GUILayout.Width(ControlWidth - ValueWidth));
+                bool moved = value != current;
                 // Wide ranges snap to whole numbers, narrow ones to hundredths: over 0 to 2,
                 // 0.4567 becomes 0.46, and over -800 to 800, 12.4 becomes 12.
                 value = (max - min) > 20f ? Mathf.Round(value) : Mathf.Round(value * 100f) / 100f;
                 GUILayout.Label(value.ToString((max - min) > 20f ? "0" : "0.00"), GUILayout.Width(ValueWidth));
-                // The entry is written only on a real change so an untouched slider does not mark
-                // the setting changed every frame.
-                if (!Mathf.Approximately(value, current))
+                // The entry is written only when the slider moved, so an untouched slider neither
+                // marks the setting changed every frame nor snaps a finer stored value.
+                if (moved && !Mathf.Approximately(value, current))
                     entry.BoxedValue = value;
             }
             else if (t == typeof(int))

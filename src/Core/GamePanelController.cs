@@ -98,9 +98,15 @@ namespace StorageVision.Core
             }
             catch (System.Exception e)
             {
-                Plugin.Log.LogError($"GamePanelController failed, leaving panel as is: {e}");
-                // Dropping the panel forces a fresh Find next frame, which also recaptures the
-                // original layout.
+                Plugin.Log.LogError($"GamePanelController failed, restoring the panel's layout: {e}");
+                IsCenteredAndVisible = false;
+                // The game's layout and text sizes are put back first, so the fresh Find next frame,
+                // forced by dropping the panel, recaptures them and not the centered ones.
+                if (_panelRect != null)
+                {
+                    RestoreLayout();
+                    ScaleTexts(1f);
+                }
                 _panelRoot = null;
             }
         }

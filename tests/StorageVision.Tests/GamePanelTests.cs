@@ -88,6 +88,23 @@ namespace StorageVision.Tests
         }
 
         [Fact]
+        public void AFailureWhileCentredPutsTheOriginalLayoutBackForTheNextLookUp()
+        {
+            using var host = ShowPanelOverABox();
+            // A graphic without a rect makes measuring the centred panel throw.
+            var broken = new GameObject("Broken");
+            broken.AddComponent<UnityEngine.UI.Image>();
+            broken.transform.SetParent(Container(host), false);
+            EngineHost.Step();
+            Assert.Contains("GamePanelController failed", host.Log.ToString());
+            Assert.NotNull(host.Text);
+
+            ModConfig.OriginalPanel.Value = OriginalPanelMode.Keep;
+            EngineHost.Step();
+            AssertOriginalLayout(host);
+        }
+
+        [Fact]
         public void CentreInfoOffHidesThePanelAndTheInfoBox()
         {
             using var host = ShowPanelOverABox();
