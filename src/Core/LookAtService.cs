@@ -58,7 +58,7 @@ namespace StorageVision.Core
             // Narrow ray: only the player's interactable layers, triggers following the project
             // default.
             _context.HasInteractableHit =
-                Physics.Raycast(origin, direction, out _context.InteractableHit, MaxDistance, (int)player.interactableMask);
+                Physics.Raycast(origin, direction, out _context.InteractableHit, MaxDistance, player.interactableMask);
 
             // Wide ray: all default layers including triggers, at most 16 hits; extra hits are
             // dropped and the results are unordered, hence the sort.
